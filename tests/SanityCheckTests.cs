@@ -49,5 +49,14 @@ namespace AlwaysUp_SanityCheck.Tests
         {
             Assert.Equal(4, Run());
         }
+
+        [Fact]
+        public void LogsAnErrorBesideTheProgram()
+        {
+            string errorLog = Path.Combine(AppContext.BaseDirectory, "ErrorLog.txt");
+            File.Delete(errorLog);
+            Assert.Equal(3, Run("abc"));
+            Assert.Contains("'abc' was not in a correct format", File.ReadAllText(errorLog));
+        }
     }
 }

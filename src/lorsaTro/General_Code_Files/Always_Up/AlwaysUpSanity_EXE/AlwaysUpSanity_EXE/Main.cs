@@ -95,7 +95,7 @@ namespace AlwaysUp_SanityCheck
                 try
                 {
                     string dllFilePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                    dllFilePath = dllFilePath + "\\ErrorLog.txt";
+                    dllFilePath = Path.Combine(dllFilePath, "ErrorLog.txt");
                     if( File.Exists(dllFilePath))
                     {
                         File.Delete(dllFilePath);
