@@ -20,7 +20,7 @@ namespace AlwaysUp_SanityCheck.Tests
         [Fact]
         public void ChecksTheAgeOfTheVisualKBModelsOkFile()
         {
-            string model = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dgn");
+            string model = Path.Combine(Path.GetTempPath(), "VisualKB model " + Guid.NewGuid() + ".dgn");
             string okFile = model + ".ok";
             // a stand-in VisualKB process: its command line holds VisualKB.exe and the model
             using (Process visualKB = Process.Start("bash", new[] { "-c", "sleep 300; :", "/opt/VisualKB/VisualKB.exe", model }))

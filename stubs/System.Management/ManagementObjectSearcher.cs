@@ -30,9 +30,9 @@ namespace System.Management
                 return new ManagementObject[0];
             }
 
-            // a Windows command line quotes each argument that may hold spaces, the program path first
+            // a Windows command line quotes each argument that holds spaces, the program path first
             string[] arguments = File.ReadAllText(cmdlineFile).TrimEnd('\0').Split('\0');
-            return new[] { new ManagementObject(String.Join(" ", arguments.Select(argument => "\"" + argument + "\""))) };
+            return new[] { new ManagementObject(String.Join(" ", arguments.Select(argument => argument.Contains(' ') ? "\"" + argument + "\"" : argument))) };
         }
 
         public void Dispose()

@@ -46,7 +46,7 @@ namespace AlwaysUp_SanityCheck
 
                             if (commandLine.ToLower().Contains("visualkb.exe"))
                             {
-                                fileName = commandLine.Substring(commandLine.ToLower().IndexOf("visualkb.exe") + 12, commandLine.Length - commandLine.ToLower().IndexOf("visualkb.exe") - 12 );
+                                fileName = commandLine.Substring(commandLine.ToLower().IndexOf("visualkb.exe") + 12, commandLine.Length - commandLine.ToLower().IndexOf("visualkb.exe") - 12 ).Trim();
                                 // this could be relative in general. and could contain quotes
                                 if( fileName.StartsWith("\""))
                                 {
