@@ -94,14 +94,14 @@ namespace AlwaysUp_SanityCheck
                 // write the error to file so alwaysup log can be reviewed readily.
                 try
                 {
-                    string dllFilePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                    dllFilePath = Path.Combine(dllFilePath, "ErrorLog.txt");
-                    if( File.Exists(dllFilePath))
+                    string errorLogPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                    errorLogPath = Path.Combine(errorLogPath, "ErrorLog.txt");
+                    if( File.Exists(errorLogPath))
                     {
-                        File.Delete(dllFilePath);
+                        File.Delete(errorLogPath);
                     }
 
-                    using(StreamWriter sw = File.CreateText(dllFilePath))
+                    using(StreamWriter sw = File.CreateText(errorLogPath))
                     {
                         sw.Write( e.Message + " - " + e.StackTrace );
                     }
