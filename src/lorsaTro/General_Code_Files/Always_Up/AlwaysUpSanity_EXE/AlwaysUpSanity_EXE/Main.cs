@@ -94,7 +94,7 @@ namespace AlwaysUp_SanityCheck
                 // write the error to file so alwaysup log can be reviewed readily.
                 try
                 {
-                    string errorLogPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                    string errorLogPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     errorLogPath = Path.Combine(errorLogPath, "ErrorLog.txt");
                     if( File.Exists(errorLogPath))
                     {
